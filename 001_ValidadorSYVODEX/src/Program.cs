@@ -10,11 +10,11 @@ namespace ValidadorSYVODEX
         {
             Validador Validador = new Validador();
 
-            // The "rutas" setting must end in a backslash, since folder names are appended
+            // The "rutas" setting must end in a path separator, since folder names are appended
             // directly.
-            Validador.dirIda = new DirectoryInfo(obtenerPath() + @"IDA\");
-            Validador.dirRta = new DirectoryInfo(obtenerPath() + @"RTA\");
-            Validador.dirBackup = new DirectoryInfo(obtenerPath() + @"BKP\");
+            Validador.dirIda = new DirectoryInfo(obtenerPath() + "IDA");
+            Validador.dirRta = new DirectoryInfo(obtenerPath() + "RTA");
+            Validador.dirBackup = new DirectoryInfo(obtenerPath() + "BKP");
 
             Validador.IniciarValidacion();
 

@@ -346,8 +346,9 @@ namespace ValidadorSYVODEX
         private void verificarDirectorios()
         {
             // Missing folders are created first, so the check below fails only when they still
-            // cannot be found.
+            // cannot be found. Refresh drops the Exists value that DirectoryInfo cached before Create.
             crearDirectorios();
+            dirIda.Refresh(); dirRta.Refresh(); dirBackup.Refresh();
 
             if (dirIda == null || dirRta == null || dirBackup == null || !dirIda.Exists || !dirRta.Exists || !dirBackup.Exists)
             {

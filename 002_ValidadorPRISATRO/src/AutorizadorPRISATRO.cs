@@ -38,7 +38,8 @@ namespace ValidadorPRISATRO
             System.Net.ServicePointManager.SecurityProtocol = (System.Net.ServicePointManager.SecurityProtocol | SecurityProtocolType.Tls12) & ~(SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls);
             // Crear un cliente http de .net
             var clienteHttp = new HttpClient(new HttpClientHandler() { AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate});
-            clienteHttp.BaseAddress = new Uri(@"https://tx.itcsoluciones.ar");
+            // La direccion base se lee de "urlPRISATRO"; sin esa clave queda la de siempre.
+            clienteHttp.BaseAddress = new Uri(System.Configuration.ConfigurationManager.AppSettings["urlPRISATRO"] ?? @"https://tx.itcsoluciones.ar");
             // Agregar el Host a mano
             clienteHttp.DefaultRequestHeaders.Host = @"tx.itcsoluciones.ar";
 

@@ -92,10 +92,10 @@ namespace ValidadorPRISATRO
        private void verificarDirectorios()
          {
              
-            // Plain concatenation, so the "rutas" setting must end in a backslash.
-            dirIda = new DirectoryInfo(obtenerPath() + @"IDA\");
-            dirRta = new DirectoryInfo(obtenerPath() + @"RTA\");
-            dirBackup = new DirectoryInfo(obtenerPath() + @"BKP\");
+            // Plain concatenation, so the "rutas" setting must end in a path separator.
+            dirIda = new DirectoryInfo(obtenerPath() + "IDA");
+            dirRta = new DirectoryInfo(obtenerPath() + "RTA");
+            dirBackup = new DirectoryInfo(obtenerPath() + "BKP");
              
             crearDirectorios();
             // Throws if any folder still does not exist after creation, which stops
@@ -111,19 +111,19 @@ namespace ValidadorPRISATRO
                 dirIda.Create();
                 // DirectoryInfo caches Exists, so a fresh instance is made after Create for the
                 // check that follows.
-                dirIda = new DirectoryInfo(obtenerPath() + @"IDA\");
+                dirIda = new DirectoryInfo(obtenerPath() + "IDA");
             }
             // intentara crearme la carpeta RTA si no estaba
             if (!dirRta.Exists)
             {
                 dirRta.Create();
-                dirRta = new DirectoryInfo(obtenerPath() + @"RTA\");
+                dirRta = new DirectoryInfo(obtenerPath() + "RTA");
             }
 
             if (!dirBackup.Exists)
             {
                 dirBackup.Create();
-                dirBackup = new DirectoryInfo(obtenerPath() + @"BKP\");
+                dirBackup = new DirectoryInfo(obtenerPath() + "BKP");
             }
         }
 

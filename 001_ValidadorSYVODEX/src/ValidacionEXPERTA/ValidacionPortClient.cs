@@ -3,6 +3,16 @@ namespace ValidadorSYVODEX.ValidacionEXPERTA {
     using System.Xml.Serialization;
 
     
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.ServiceContractAttribute(Namespace="urn:Validacion", ConfigurationName="ValidacionEXPERTA.ValidacionPort")]
+    public interface ValidacionPort {
+        
+        [System.ServiceModel.OperationContractAttribute(Action="urn:Validacion#validarXML", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Rpc, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Encoded)]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="respuesta")]
+        string validarXML(string version, string empresa, string actividad, string licencia, string mensaje);
+    }
+    
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class ValidacionPortClient : System.ServiceModel.ClientBase<ValidacionPort>, ValidacionPort {
