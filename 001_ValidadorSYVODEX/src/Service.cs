@@ -58,7 +58,7 @@ namespace ValidadorSYVODEX
 
                             var node = doc.SelectSingleNode("/MensajeADESFA/EncabezadoMensaje");
                             // A missing element makes node null and throws here. The request then
-                            // gets an error reply instead of being sent.
+                            // gets an error reply instead of being sent, and leaves IDA.
                             bool EsCancelacion = node["CodAccion"].InnerText == "20010" ? true : false;
 
                             node = doc.SelectSingleNode("/MensajeADESFA/EncabezadoReceta/Financiador");
@@ -225,6 +225,13 @@ namespace ValidadorSYVODEX
                             // The error reply uses the same name, so every processed request gets
                             // exactly one file in RTA.
                             InformarError(Name, e1);
+                            // A request that failed before stage 5 leaves IDA only once its error
+                            // reply is written, so it is not answered again on every pass.
+                            try
+                            {
+                                System.IO.File.Delete(TodoElNombreArchivoMasFechaTiempoQueCompletoParaNoRepetirYGuardarEnIDA);
+                            }
+                            catch { }
                         }
                     }
                 }
@@ -267,11 +274,11 @@ namespace ValidadorSYVODEX
         + "		</Rta>" + System.Environment.NewLine
         + "	</EncabezadoMensaje>" + System.Environment.NewLine + "</MensajeADESFA>" + System.Environment.NewLine;
             // Descripcion reads as stage and message, for example "6|Unable to connect to the
-            // remote server". CodRtaGeneral 99 marks the reply as a local error.
-            msg = msg.Replace("{ERROR}", DondeEstoy + "|" + Ex.Message);
+            // remote server", escaped as XML text. CodRtaGeneral 99 marks the reply as a local error.
+            msg = msg.Replace("{ERROR}", System.Security.SecurityElement.Escape(DondeEstoy + "|" + Ex.Message));
 
             #region Vuelca el archivo generado en la carpeta de respuesta
-            System.IO.StreamWriter sw = new System.IO.StreamWriter(string.Format(@"{0}\{1}", dirRta.FullName, ArchivoXML), false);
+            System.IO.StreamWriter sw = new System.IO.StreamWriter(string.Format(@"{0}\{1}", dirRta.FullName, ArchivoXML), false, System.Text.Encoding.GetEncoding("iso-8859-1"));
             sw.WriteLine(msg);
             sw.Close();
             #endregion
@@ -338,9 +345,13 @@ namespace ValidadorSYVODEX
             t.EnviarValidacion(dirIda, dirRta, dirBackup);
 
             // Checked after the pass, so stopping during a pass prevents the next tick without
-            // interrupting the current one.
-            if (EnEjecucion)
-                Tiempo.Start();
+            // interrupting the current one. The lock keeps PararValidacion from landing between
+            // the check and the restart.
+            lock (LockObjeto)
+            {
+                if (EnEjecucion)
+                    Tiempo.Start();
+            }
         }
 
         private void verificarDirectorios()

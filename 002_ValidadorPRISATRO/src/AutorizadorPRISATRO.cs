@@ -58,9 +58,9 @@ namespace ValidadorPRISATRO
             // parameter; spaces inside element text are lost as well.
             mensaje = mensaje.Substring(start).Replace("\r\n", "").Replace("\t", "").Replace(" ", "");
 
-            // The message is appended to the query string as it stands, so the URL carries
-            // whatever characters the XML holds.
-            string queryparams = "version=" + prisatroParams.Version + "&empresa=" + prisatroParams.Empresa+ "&actividad=" + prisatroParams.Actividad + "&licencia=" + prisatroParams.Licencia + "&mensaje=" + mensaje;
+            // The message is escaped as one query value, so '&', '#' and '+' in the XML reach the
+            // service as written.
+            string queryparams = "version=" + prisatroParams.Version + "&empresa=" + prisatroParams.Empresa+ "&actividad=" + prisatroParams.Actividad + "&licencia=" + prisatroParams.Licencia + "&mensaje=" + Uri.EscapeDataString(mensaje);
             string result = null;
 
             // Correr codigo async en codigo syncrono tiene sus complicaciones, esta es nuestra forma
@@ -70,9 +70,9 @@ namespace ValidadorPRISATRO
             // Pillarse el cuerpo del mensaje
             using (var stream = new BinaryReader(respuesta.Content.ReadAsStreamAsync().Result))
             {
-                // Reads exactly Content-Length bytes; a reply without that header makes .Value
-                // throw InvalidOperationException.
-                result = Encoding.UTF8.GetString(stream.ReadBytes((int)respuesta.Content.Headers.ContentLength.Value));
+                // Reads the body to its end, so a chunked or decompressed reply, which has no
+                // Content-Length, arrives whole.
+                result = new StreamReader(stream.BaseStream, Encoding.UTF8).ReadToEnd();
             }
 
 

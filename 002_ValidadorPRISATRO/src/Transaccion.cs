@@ -191,6 +191,15 @@ namespace ValidadorPRISATRO
                         catch (Exception e)
                         {
                             InformarError(ArchivoTXT, e);
+                            // A file that failed before step 5 leaves IDA once its error is
+                            // written, so it is not answered again on every sweep.
+                            try
+                            {
+                                File.Delete(ArchivoXML);
+                            }
+                            catch (Exception)
+                            {
+                            }
                         }
                     }
                 }
@@ -233,15 +242,15 @@ namespace ValidadorPRISATRO
             else
             {
                 // Generic error reply with general response code 99; the placeholder receives the
-                // step marker, the message and the stack trace.
+                // step marker, the message and the stack trace, escaped as XML text.
                 Mensaje = "<?xml version=\"1.0\" encoding=\"iso-8859-1\"?>\r\n<MensajeADESFA><EncabezadoMensaje><Rta><CodRtaGeneral>99</CodRtaGeneral>\r\n\t\t\t<Descripcion>{ERROR}</Descripcion>\r\n\t\t\t<Mensaje></Mensaje>\r\n\t\t</Rta>\r\n\t</EncabezadoMensaje>\r\n</MensajeADESFA>\r\n";
-                Mensaje = Mensaje.Replace("{ERROR}", DondeEstoy + "|" + Ex.Message + Ex.StackTrace); // retorna en el mensaje el error y el lugar de ejecucion para validacion de error
+                Mensaje = Mensaje.Replace("{ERROR}", System.Security.SecurityElement.Escape(DondeEstoy + "|" + Ex.Message + Ex.StackTrace)); // retorna en el mensaje el error y el lugar de ejecucion para validacion de error
             }
 
             
             // Uses the input file name so the caller finds the error where the reply would have
             // been, overwriting any earlier one.
-            StreamWriter w = new StreamWriter(string.Format(@"{0}\{1}", dirRta.FullName, ArchivoXML), false);
+            StreamWriter w = new StreamWriter(string.Format(@"{0}\{1}", dirRta.FullName, ArchivoXML), false, System.Text.Encoding.GetEncoding("iso-8859-1"));
             w.WriteLine(Mensaje);
             w.Close();
         }

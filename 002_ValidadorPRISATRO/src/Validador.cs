@@ -68,7 +68,8 @@ namespace ValidadorPRISATRO
         /// </summary>
         public void PararValidacion()
         {
-            // The lock only guards the flag; a sweep in progress still runs to the end.
+            // The lock guards the flag and the restart in Tiempo_Elapsed; a sweep in progress still
+            // runs to the end.
             lock (LockObjeto)
                 EnEjecucion = false;
             if (Tiempo != null)
@@ -84,8 +85,9 @@ namespace ValidadorPRISATRO
             Tiempo.Stop();
             Transaccion t = new Transaccion();
             t.EnviarValidacion(dirIda,dirRta,dirBackup, PrisatroParams);
-            if (EnEjecucion)
-                Tiempo.Start();
+            lock (LockObjeto)
+                if (EnEjecucion)
+                    Tiempo.Start();
             
         }
 

@@ -2,10 +2,11 @@
 // servicios SOAP de validacion de los financiadores (validarXML, y getRequestFarmaciaADESFA y
 // getCancelationFarmaciaADESFA de wsPadron) y el servicio REST de PRISATRO (GET /sitelrest/v1/txs/xml).
 // No es ninguno de esos servicios: responde el mismo MensajeADESFA recibido con una Rta que dice que
-// operacion respondio, con que CodAccion y que empresa.
+// operacion respondio, con que CodAccion y que empresa. Comprime con gzip cuando el pedido lo acepta.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -55,7 +56,7 @@ namespace ServiciosSimulados
             using (cliente)
             {
                 NetworkStream flujo = cliente.GetStream();
-                string estado = "200 OK", tipo = "text/xml; charset=utf-8", respuesta;
+                string estado = "200 OK", tipo = "text/xml; charset=utf-8", respuesta, aceptada = "";
                 try
                 {
                     string[] lineas = LeerEncabezado(flujo).Split(new[] { "\r\n" }, StringSplitOptions.None);
@@ -67,6 +68,7 @@ namespace ServiciosSimulados
                         if (dosPuntos > 0)
                             encabezados[lineas[i].Substring(0, dosPuntos).Trim()] = lineas[i].Substring(dosPuntos + 1).Trim();
                     }
+                    encabezados.TryGetValue("Accept-Encoding", out aceptada);
                     if (encabezados.ContainsKey("Expect"))
                         Escribir(flujo, "HTTP/1.1 100 Continue\r\n\r\n");
 
@@ -94,9 +96,18 @@ namespace ServiciosSimulados
                 }
 
                 byte[] datos = Encoding.UTF8.GetBytes(respuesta);
+                string codificacion = "";
+                if ((aceptada ?? "").Contains("gzip"))
+                {
+                    var comprimido = new MemoryStream();
+                    using (var gzip = new GZipStream(comprimido, CompressionMode.Compress))
+                        gzip.Write(datos, 0, datos.Length);
+                    datos = comprimido.ToArray();
+                    codificacion = "Content-Encoding: gzip\r\n";
+                }
                 try
                 {
-                    Escribir(flujo, "HTTP/1.1 " + estado + "\r\nContent-Type: " + tipo + "\r\nContent-Length: " + datos.Length + "\r\nConnection: close\r\n\r\n");
+                    Escribir(flujo, "HTTP/1.1 " + estado + "\r\nContent-Type: " + tipo + "\r\n" + codificacion + "Content-Length: " + datos.Length + "\r\nConnection: close\r\n\r\n");
                     flujo.Write(datos, 0, datos.Length);
                 }
                 catch (IOException)

@@ -45,7 +45,7 @@ namespace ValidadorPRISATRO.Tests
             return "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<MensajeADESFA version=\"1.0\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">"
                 + "<EncabezadoMensaje><CodAccion>" + codAccion + "</CodAccion><Prestador><Codigo>000123</Codigo></Prestador></EncabezadoMensaje>"
                 + "<EncabezadoReceta><Financiador><Codigo>PRISATRO</Codigo><Cuit>0</Cuit></Financiador>"
-                + "<Credencial><Numero>1234</Numero><Plan>007</Plan><EsProvisorio>S</EsProvisorio></Credencial>"
+                + "<Credencial><Numero>12&amp;34#5+6</Numero><Plan>007</Plan><EsProvisorio>S</EsProvisorio></Credencial>"
                 + "<Tarjeta><cvc2>123</cvc2></Tarjeta></EncabezadoReceta></MensajeADESFA>";
         }
 
@@ -56,7 +56,7 @@ namespace ValidadorPRISATRO.Tests
 
         /// <summary>
         /// Deja el pedido en IDA, corre una pasada de Transaccion con los parametros del Validador y
-        /// devuelve el texto de RTA (la respuesta de error lleva la pila tal cual, sin escapar).
+        /// devuelve el texto de RTA.
         /// </summary>
         private string Validar(string contenido)
         {
@@ -131,10 +131,12 @@ namespace ValidadorPRISATRO.Tests
         [Fact]
         public void UnArchivoQueNoEsXMLTieneRespuestaDeError()
         {
-            string respuesta = Validar("no es XML");
+            var respuesta = new XmlDocument();
+            respuesta.LoadXml(Validar("<MensajeADESFA><</MensajeADESFA>"));
 
-            Assert.Contains("<CodRtaGeneral>99</CodRtaGeneral>", respuesta);
-            Assert.Contains("<Descripcion>2|Data at the root level is invalid", respuesta);
+            Assert.Equal("99", Texto(respuesta, "//Rta/CodRtaGeneral"));
+            Assert.StartsWith("2|Name cannot begin with the '<' character", Texto(respuesta, "//Rta/Descripcion"));
+            Assert.Empty(Directory.GetFiles(ida));
         }
 
         [Fact]

@@ -151,10 +151,11 @@ namespace ValidadorSYVODEX.Tests
         [Fact]
         public void UnArchivoQueNoEsXMLTieneRespuestaDeError()
         {
-            XmlDocument respuesta = Validar("no es XML");
+            XmlDocument respuesta = Validar("<MensajeADESFA><</MensajeADESFA>");
 
             Assert.Equal("99", Texto(respuesta, "//Rta/CodRtaGeneral"));
-            Assert.StartsWith("2|", Texto(respuesta, "//Rta/Descripcion"));
+            Assert.StartsWith("2|Name cannot begin with the '<' character", Texto(respuesta, "//Rta/Descripcion"));
+            Assert.Empty(ida.GetFiles());
         }
 
         [Fact]
