@@ -30,7 +30,7 @@ namespace ValidadorSYVODEX
                 {
                     if (Archivo.Exists)
                     {
-                        string TodoElNombreArchivoMasFechaTiempoQueCompletoParaNoRepetirYGuardarEnIDA = Archivo.FullName;
+                        string ArchivoXML = Archivo.FullName;
                         string Name = Archivo.Name;
 
                         #region backupIda
@@ -38,7 +38,7 @@ namespace ValidadorSYVODEX
                         {
                             // File.Copy does not overwrite, so if BKP already holds this name, the
                             // earlier backup is kept and the exception is ignored.
-                            System.IO.File.Copy(TodoElNombreArchivoMasFechaTiempoQueCompletoParaNoRepetirYGuardarEnIDA, string.Format(@"{0}\{1}", dirBackup.FullName, Name));
+                            System.IO.File.Copy(ArchivoXML, string.Format(@"{0}\{1}", dirBackup.FullName, Name));
                         }
                         catch { }
                         #endregion
@@ -46,20 +46,20 @@ namespace ValidadorSYVODEX
                         try
                         {
                             DondeEstoy = "2";
-                            var lector = new System.IO.StreamReader(TodoElNombreArchivoMasFechaTiempoQueCompletoParaNoRepetirYGuardarEnIDA);
-                            var tt = lector.ReadToEnd();
+                            var lector = new System.IO.StreamReader(ArchivoXML);
+                            var mensaje = lector.ReadToEnd();
                             lector.Close();
 
                             var doc = new System.Xml.XmlDocument();
                             // Without a resolver, LoadXml does not fetch external DTDs or
                             // entities.
                             doc.XmlResolver = null;
-                            doc.LoadXml(tt);
+                            doc.LoadXml(mensaje);
 
                             var node = doc.SelectSingleNode("/MensajeADESFA/EncabezadoMensaje");
                             // A missing element makes node null and throws here. The request then
                             // gets an error reply instead of being sent, and leaves IDA.
-                            bool EsCancelacion = node["CodAccion"].InnerText == "20010" ? true : false;
+                            bool EsCancelacion = node["CodAccion"].InnerText == "20010";
 
                             node = doc.SelectSingleNode("/MensajeADESFA/EncabezadoReceta/Financiador");
                             var CodigoFinanciador = node["Codigo"].InnerText;
@@ -84,7 +84,7 @@ namespace ValidadorSYVODEX
                                 node["Codigo"].InnerText = NumeroFormulario == "1" ? "0" : "1";
                                 #endregion
 
-                                tt = doc.InnerXml;
+                                mensaje = doc.InnerXml;
                             }
                             //Para los que son preautorizaciones
                             if (CodigoFinanciador == "JERSALUD" || CodigoFinanciador == "EXPERTA")
@@ -127,7 +127,7 @@ namespace ValidadorSYVODEX
 
                             // Serialize only after every edit above; the request is sent as it
                             // stands now.
-                            tt = doc.InnerXml;
+                            mensaje = doc.InnerXml;
                             DondeEstoy = "5";
                             try
                             {
@@ -136,7 +136,7 @@ namespace ValidadorSYVODEX
                                 // answered with an error reply and is not retried, leaving only
                                 // the BKP copy. If the delete fails, the file is processed again
                                 // on the next pass.
-                                System.IO.File.Delete(TodoElNombreArchivoMasFechaTiempoQueCompletoParaNoRepetirYGuardarEnIDA);
+                                System.IO.File.Delete(ArchivoXML);
                                 #endregion
                             }
                             catch { }
@@ -150,41 +150,41 @@ namespace ValidadorSYVODEX
                             // in the error below.
                             if (CodigoFinanciador == "PENITENC")
                             {
-                                Respuesta = new ValidacionPenitenciario.ValidacionServicio().validarXML("1.0", "VELRALIX", "X", "0", tt);
+                                Respuesta = new ValidacionPenitenciario.ValidacionServicio().validarXML("1.0", "VELRALIX", "X", "0", mensaje);
                             }
                             else if (CodigoFinanciador == "JERSALUD")
                             {
-                                Respuesta = new ValidacionJerarquicos.ValidacionServicio().validarXML("1.0", "VELRALIX", "X", "0", tt);
+                                Respuesta = new ValidacionJerarquicos.ValidacionServicio().validarXML("1.0", "VELRALIX", "X", "0", mensaje);
                             }
                             else if (CodigoFinanciador == "EXPERTA")
                             {
-                                Respuesta = new ValidacionEXPERTA.ValidacionPortClient().validarXML("1.0", "VELRALIX", "X", "0", tt);
+                                Respuesta = new ValidacionEXPERTA.ValidacionPortClient().validarXML("1.0", "VELRALIX", "X", "0", mensaje);
                             }
                             else if (CodigoFinanciador == "OSFATLYF")
                             {
-                                Respuesta = new ValidacionOSFATLYF.ValidacionPortClient().validarXML("1.0", "VELRALIX", "X", "0", tt);
+                                Respuesta = new ValidacionOSFATLYF.ValidacionPortClient().validarXML("1.0", "VELRALIX", "X", "0", mensaje);
                             }
                             else if (CodigoFinanciador == "ASOCIART")
                             {
                                 // The second argument is the insurer's number on the shared
                                 // GENERALOS service.
-                                Respuesta = new ValidacionGENERALOS.ValidacionPortClient().validarXML("1.0", "19", "X", "0", tt);
+                                Respuesta = new ValidacionGENERALOS.ValidacionPortClient().validarXML("1.0", "19", "X", "0", mensaje);
                             }
                             else if (CodigoFinanciador == "OSPF")
                             {
-                                Respuesta = new ValidacionGENERALOS.ValidacionPortClient().validarXML("1.0", "35", "X", "0", tt);
+                                Respuesta = new ValidacionGENERALOS.ValidacionPortClient().validarXML("1.0", "35", "X", "0", mensaje);
                             }
                             else if (CodigoFinanciador == "SMGART")
                             {
-                                Respuesta = new ValidacionGENERALOS.ValidacionPortClient().validarXML("1.0", "11", "X", "0", tt);
+                                Respuesta = new ValidacionGENERALOS.ValidacionPortClient().validarXML("1.0", "11", "X", "0", mensaje);
                             }
                             else if (CodigoFinanciador == "ANDINA")
                             {
-                                Respuesta = new ValidacionGENERALOS.ValidacionPortClient().validarXML("1.0", "21", "X", "0", tt);
+                                Respuesta = new ValidacionGENERALOS.ValidacionPortClient().validarXML("1.0", "21", "X", "0", mensaje);
                             }
                             else if (CodigoFinanciador == "957")
                             {
-                                Respuesta = new ValidacionLASEGUNDA.ValidacionPortClient().validarXML("1.0", "VELRALIX", "X", "0", tt);
+                                Respuesta = new ValidacionLASEGUNDA.ValidacionPortClient().validarXML("1.0", "VELRALIX", "X", "0", mensaje);
                             }
                             else if (CodigoFinanciador == "OSPEOMIP")
                             {
@@ -196,16 +196,14 @@ namespace ValidadorSYVODEX
                                 // Only this insurer distinguishes cancellations (CodAccion 20010)
                                 // from requests.
                                 if (EsCancelacion)
-                                    Respuesta = WS.getCancelationFarmaciaADESFA(tt);
+                                    Respuesta = WS.getCancelationFarmaciaADESFA(mensaje);
                                 else
-                                    Respuesta = WS.getRequestFarmaciaADESFA(tt);
+                                    Respuesta = WS.getRequestFarmaciaADESFA(mensaje);
                             }
-
-                            string ss = Respuesta;
 
                             DondeEstoy = "7";
                             // A null or empty answer is reported like a server failure.
-                            if (string.IsNullOrEmpty(ss)) 
+                            if (string.IsNullOrEmpty(Respuesta)) 
                                 throw new Exception("Error interno del servidor (500)");
                             DondeEstoy = "8";
 
@@ -214,7 +212,7 @@ namespace ValidadorSYVODEX
                             // The reply keeps the request's file name and overwrites any older
                             // reply with that name.
                             System.IO.StreamWriter escritor = new System.IO.StreamWriter(string.Format(@"{0}\{1}", dirRta.FullName, Name));
-                            escritor.WriteLine(ss.ToString());
+                            escritor.WriteLine(Respuesta);
                             escritor.Close();
                             #endregion
 
@@ -229,7 +227,7 @@ namespace ValidadorSYVODEX
                             // reply is written, so it is not answered again on every pass.
                             try
                             {
-                                System.IO.File.Delete(TodoElNombreArchivoMasFechaTiempoQueCompletoParaNoRepetirYGuardarEnIDA);
+                                System.IO.File.Delete(ArchivoXML);
                             }
                             catch { }
                         }
