@@ -68,11 +68,11 @@ namespace ValidadorPRISATRO
             var respuesta = httpClient.GetAsync("/sitelrest/v1/txs/xml?" + queryparams).Result;
 
             // Pillarse el cuerpo del mensaje
-            using (var stream = new BinaryReader(respuesta.Content.ReadAsStreamAsync().Result))
+            using (var stream = new StreamReader(respuesta.Content.ReadAsStreamAsync().Result, Encoding.UTF8))
             {
                 // Reads the body to its end, so a chunked or decompressed reply, which has no
                 // Content-Length, arrives whole.
-                result = new StreamReader(stream.BaseStream, Encoding.UTF8).ReadToEnd();
+                result = stream.ReadToEnd();
             }
 
 
@@ -83,7 +83,7 @@ namespace ValidadorPRISATRO
             int primerIndice = result.IndexOf("<MensajeADESFA");
             // Adds 16, the length of "</MensajeADESFA>", so the cut ends after the closing tag.
             int segundoIndice = result.IndexOf("</MensajeADESFA") + 16;
-            string xmlRta = "" + result.Substring(primerIndice, segundoIndice - primerIndice);
+            string xmlRta = result.Substring(primerIndice, segundoIndice - primerIndice);
 
             return xmlRta;
         }

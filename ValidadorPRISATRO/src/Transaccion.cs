@@ -53,13 +53,13 @@ namespace ValidadorPRISATRO
                     if (item.Exists) // el archivo existe
                     {
                         string ArchivoXML = item.FullName;
-                        string ArchivoTXT = item.Name;
+                        string NombreArchivo = item.Name;
                         // respaldar archivo XML de entrada en backup
                         try
                         {
                             // Copy fails if the backup already exists; the error is swallowed and
                             // the normalized version overwrites it later.
-                            File.Copy(ArchivoXML, string.Format(@"{0}\{1}", dirBackup.FullName, ArchivoTXT));
+                            File.Copy(ArchivoXML, string.Format(@"{0}\{1}", dirBackup.FullName, NombreArchivo));
                         }
                         catch (Exception)
                         {
@@ -96,10 +96,10 @@ namespace ValidadorPRISATRO
 
                             string codigo_empresa = xmlDocument.SelectSingleNode("/MensajeADESFA/EncabezadoMensaje/Prestador/Codigo").InnerText;
 
-                            var receta = xmlDocument.SelectSingleNode("/MensajeADESFA/EncabezadoReceta/Financiador");
+                            var financiador = xmlDocument.SelectSingleNode("/MensajeADESFA/EncabezadoReceta/Financiador");
 
                             // Every request is sent with this fixed Cuit whatever the input held.
-                            receta["Cuit"].InnerText = "30546741253";
+                            financiador["Cuit"].InnerText = "30546741253";
 
                             DondeEstoy = "2.1";
                             XmlNode credencial = xmlDocument.SelectSingleNode("/MensajeADESFA/EncabezadoReceta/Credencial");
@@ -116,15 +116,14 @@ namespace ValidadorPRISATRO
 
                             DondeEstoy = "2.2";
 
-                            var encab = xmlDocument.SelectSingleNode("/MensajeADESFA/EncabezadoMensaje/Prestador");
+                            var prestador = xmlDocument.SelectSingleNode("/MensajeADESFA/EncabezadoMensaje/Prestador");
 
-                            string institutoMedico = encab["Codigo"].InnerText;
+                            string institutoMedico = prestador["Codigo"].InnerText;
 
-                            XmlElement CodigoPresta = encab["Codigo"];
-                            var asd = institutoMedico;
+                            XmlElement CodigoPresta = prestador["Codigo"];
                             // Assigns the trimmed code back into the document and the local
                             // variable in one statement.
-                            institutoMedico = CodigoPresta.InnerText = asd.TrimStart('0').Trim();
+                            institutoMedico = CodigoPresta.InnerText = institutoMedico.TrimStart('0').Trim();
 
 
                             string respuesta = "";
@@ -138,7 +137,7 @@ namespace ValidadorPRISATRO
                             settings.NewLineOnAttributes = false;
                             // Overwrites the input file with the normalized document so it can be
                             // reread as text for the backup and the request.
-                            using (XmlWriter writer = XmlWriter.Create(string.Format(@"{0}", ArchivoXML), settings))
+                            using (XmlWriter writer = XmlWriter.Create(ArchivoXML, settings))
                             { xmlDocument.Save(writer); }
                             DondeEstoy = "4";
                             StreamReader Archivo1 = new StreamReader(ArchivoXML);
@@ -151,8 +150,8 @@ namespace ValidadorPRISATRO
                             if (!string.IsNullOrWhiteSpace(mensaje))
                             {
                                 DondeEstoy = "4.1";
-                                StreamWriter wri = new StreamWriter(string.Format(@"{0}\{1}", dirBackup.FullName, ArchivoTXT));
-                                wri.WriteLine(mensaje.ToString());
+                                StreamWriter wri = new StreamWriter(string.Format(@"{0}\{1}", dirBackup.FullName, NombreArchivo));
+                                wri.WriteLine(mensaje);
                                 wri.Close();
                                 DondeEstoy = "4.2";
                             }
@@ -178,19 +177,19 @@ namespace ValidadorPRISATRO
                             if (!string.IsNullOrWhiteSpace(respuesta))
                             {
                                 DondeEstoy = "8";
-                                StreamWriter w = new StreamWriter(string.Format(@"{0}\{1}", dirRta.FullName, ArchivoTXT));
-                                w.WriteLine(respuesta.ToString());
+                                StreamWriter w = new StreamWriter(string.Format(@"{0}\{1}", dirRta.FullName, NombreArchivo));
+                                w.WriteLine(respuesta);
                                 w.Close();
                                 DondeEstoy = "9";
                             }
                         }
                         catch (AggregateException e)
                         {
-                            InformarError(ArchivoTXT, e.InnerException);
+                            InformarError(NombreArchivo, e.InnerException);
                         }
                         catch (Exception e)
                         {
-                            InformarError(ArchivoTXT, e);
+                            InformarError(NombreArchivo, e);
                             // A file that failed before step 5 leaves IDA once its error is
                             // written, so it is not answered again on every sweep.
                             try

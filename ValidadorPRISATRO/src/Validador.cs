@@ -106,7 +106,7 @@ namespace ValidadorPRISATRO
                 throw new IOException("Directorios \\VALIDA\\PRISATRO\\IDA y \\VALIDA\\PRISATRO\\RTA no creados!");
          }
 
-        private void crearDirectorios() // ok
+        private void crearDirectorios()
         {
             if (!dirIda.Exists)
             {
@@ -132,12 +132,12 @@ namespace ValidadorPRISATRO
         /// <summary>
         /// Utilizado para obtener el directorio base de Trabajo
         /// </summary>
-        public string obtenerPath() //ok
+        public string obtenerPath()
         {
             return ConfigurationManager.AppSettings["rutas"];
         }
 
-        public void Dispose() // ok
+        public void Dispose()
         {
             PararValidacion();
             if (Tiempo != null)
